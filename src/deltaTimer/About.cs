@@ -20,6 +20,7 @@ namespace deltaTimer
     /// CreateProcess fills these fields, so their order follows the native process information
     /// structure.
     /// </summary>
+    [StructLayout(LayoutKind.Sequential)]
     private class ProcessInfo 
     {
         public IntPtr hProcess;
@@ -107,7 +108,7 @@ namespace deltaTimer
 			// btnVisit
 			//
 			this.btnVisit.Location = new System.Drawing.Point(72, 184);
-			this.btnVisit.Size = new System.Drawing.Size(88, 20);
+			this.btnVisit.Size = new System.Drawing.Size(88, 23);
 			this.btnVisit.Text = "visit online";
 			this.btnVisit.Click += new System.EventHandler(this.btnVisit_Click);
 

@@ -63,7 +63,7 @@ namespace deltaTimer
 			InitializeComponent();
 
 			RegistryKey reg = 
-                RegistryKey.Open(RegistryRoot.CurrentUser, 
+                RegistryKey.Open(RegistryKey.HKEY_CURRENT_USER, 
                 "Software\\deltaTimer");
 
             // If the key cannot be opened, the field initializers above stay in effect.
@@ -249,7 +249,7 @@ namespace deltaTimer
 
 			// Uses OpenCreate here, whereas the constructor only uses Open.
 			RegistryKey reg = RegistryKey.OpenCreate(
-                RegistryRoot.CurrentUser, "Software\\deltaTimer");
+                RegistryKey.HKEY_CURRENT_USER, "Software\\deltaTimer");
             if (reg != null)
             {
                 reg.Set("alarmFile", alarmFile);

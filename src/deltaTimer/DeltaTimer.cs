@@ -115,7 +115,7 @@ namespace deltaTimer
             // btnGo
             // 
             this.btnGo.Location = new System.Drawing.Point(80, 232);
-            this.btnGo.Size = new System.Drawing.Size(80, 20);
+            this.btnGo.Size = new System.Drawing.Size(80, 23);
             this.btnGo.Text = "Start";
             this.btnGo.Click += new System.EventHandler(this.btnGo_Click);
             // 
@@ -306,6 +306,20 @@ namespace deltaTimer
             {
                 clock.addSeconds(-1);
             }
+        }
+
+        /// <summary>
+        /// The arrow keys are dialog keys that would move the focus, so they are handed to
+        /// Form1_KeyDown instead.
+        /// </summary>
+        protected override bool ProcessDialogKey(Keys keyData)
+        {
+            if (keyData == Keys.Up || keyData == Keys.Down || keyData == Keys.Left || keyData == Keys.Right)
+            {
+                this.Form1_KeyDown(this, new KeyEventArgs(keyData));
+                return true;
+            }
+            return base.ProcessDialogKey(keyData);
         }
 
         private void mExit_Click(object sender, System.EventArgs e)
