@@ -121,15 +121,12 @@ static uint32_t new_handle (uint32_t root, const char *path)
   return i + 1;
 }
 
-/* Is there a key line, or a value line, for root and path? */
+/* Is there a key line for root and path? RegCreateKeyExW writes one before any value. */
 static int key_exists (const char *text, uint32_t root, const char *path)
 {
   char prefix[4200];
 
   snprintf (prefix, sizeof prefix, "%08x\t%s\n", root, path);
-  if (find_line (text, prefix) != NULL)
-    return 1;
-  snprintf (prefix, sizeof prefix, "%08x\t%s\t", root, path);
   return find_line (text, prefix) != NULL;
 }
 
