@@ -107,6 +107,7 @@ public class Clock
             center + y3, center + x3);
         graphics.DrawLine(blackPen, center + y2, center + x2, 
             center + y3, center + x3);
+        graphics.Dispose();
 
         // What is drawn into the bitmap does not show until the picture box repaints.
         pictureBox.Refresh();

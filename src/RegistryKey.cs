@@ -161,7 +161,7 @@ internal class RegistryKey
     if (type != REG_SZ)
       return;
 
-    value = System.Text.Encoding.Unicode.GetString (data, 0, length);
+    value = System.Text.Encoding.Unicode.GetString (data, 0, length).TrimEnd ('\0');
   }
 
   public void Set (string name, string value)

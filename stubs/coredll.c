@@ -2,7 +2,7 @@
  * Stand-in for Windows CE's coredll.dll, built into libcoredll.so, which Mono loads in its place.
  * Only the members that deltaTimer calls: the registry (kept in a plain text file, see
  * registry_file), PlaySound (for the device's speaker), SystemIdleTimerReset (for the device's
- * power manager) and CreateProcess.
+ * power manager), CreateProcess and CloseHandle.
  *
  * The registry file holds a line for each key, "root<TAB>path", and for each value,
  * "root<TAB>path<TAB>name<TAB>type<TAB>hex bytes".
@@ -265,4 +265,10 @@ void *CreateProcess (const char *image, const char *command_line, void *process_
   if (info != NULL)
     info->process_id = pid;
   return (void *)1;
+}
+
+/* CreateProcess hands out no process or thread handles, so there is none to release. */
+int CloseHandle (void *handle)
+{
+  return handle != NULL;
 }

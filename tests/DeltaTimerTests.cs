@@ -122,6 +122,11 @@ public class DeltaTimerTests : IDisposable
         Assert.Equal("abc", text);
         Assert.Equal(44, low);
 
+        // A string stored the usual way, with its terminating null, reads without it.
+        File.AppendAllText(Path.Combine(dir, "registry"), "80000001\tSoftware\\deltaTimer\tstored\t1\t6100620063000000\n");
+        reg.Get("stored", ref text);
+        Assert.Equal("abc", text);
+
         int missing = 5;
         int wrongType = 6;
         string notText = "kept";

@@ -32,6 +32,9 @@ namespace deltaTimer
     [DllImport("coredll")]
     private static extern IntPtr CreateProcess (string imageName, string cmdLine, IntPtr lpProcessAttributes, IntPtr lpThreadAttributes, int boolInheritHandles, int dwCreationFlags, IntPtr lpEnvironment, IntPtr lpszCurrentDir, IntPtr si, ProcessInfo pi);
 
+    [DllImport("coredll")]
+    private static extern int CloseHandle (IntPtr handle);
+
 		public About ()
 		{
 			//
@@ -137,6 +140,8 @@ namespace deltaTimer
       // Opens the page in the device browser by passing the address as the command line. The call
       // returns without waiting for the browser.
       CreateProcess ("iexplore.exe", "http://www.timer-author.example/users/jdoe/deltaTimer/", IntPtr.Zero, IntPtr.Zero, 0, 0, IntPtr.Zero, IntPtr.Zero, IntPtr.Zero, pi);
+      CloseHandle (pi.hProcess);
+      CloseHandle (pi.hThread);
 		}
 	}
 }

@@ -240,6 +240,7 @@ namespace deltaTimer
                         else if (config.alarmRepetitions == 0)
                         {
                             setOpMode(OperationMode.Idle);
+                            clock.setTime(lastStartTime);
                         }
                         else
                         {
