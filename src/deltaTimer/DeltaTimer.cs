@@ -170,7 +170,7 @@ namespace deltaTimer
             this.Controls.Add(this.lClock);
             this.Menu = this.mMain;
             this.Text = "deltaTimer";
-            this.KeyDown += new System.Windows.Forms.KeyEventHandler(this.Form1_KeyDown);
+            this.KeyDown += new System.Windows.Forms.KeyEventHandler(this.DeltaTimer_KeyDown);
         }
 		#endregion
 
@@ -186,7 +186,7 @@ namespace deltaTimer
         private void btnGo_Click(object sender, System.EventArgs e)
         {
             // Takes focus back from the button so that Enter and the arrow keys reach
-            // Form1_KeyDown.
+            // DeltaTimer_KeyDown.
             Focus();
             switch (opMode)
             {
@@ -279,7 +279,7 @@ namespace deltaTimer
             clock.setTime(lastStartTime);
         }
 
-        private void Form1_KeyDown(object sender, System.Windows.Forms.KeyEventArgs e)
+        private void DeltaTimer_KeyDown(object sender, System.Windows.Forms.KeyEventArgs e)
         {
             // Enter works in every mode. The arrow keys work only while the dial is enabled, which
             // is Idle only.
@@ -311,13 +311,13 @@ namespace deltaTimer
 
         /// <summary>
         /// The arrow keys are dialog keys that would move the focus, so they are handed to
-        /// Form1_KeyDown instead.
+        /// DeltaTimer_KeyDown instead.
         /// </summary>
         protected override bool ProcessDialogKey(Keys keyData)
         {
             if (keyData == Keys.Up || keyData == Keys.Down || keyData == Keys.Left || keyData == Keys.Right)
             {
-                this.Form1_KeyDown(this, new KeyEventArgs(keyData));
+                this.DeltaTimer_KeyDown(this, new KeyEventArgs(keyData));
                 return true;
             }
             return base.ProcessDialogKey(keyData);
