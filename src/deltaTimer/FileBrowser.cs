@@ -117,7 +117,7 @@ namespace deltaTimer
             this.lvBrowser.SmallImageList = this.ilIcons;
             this.lvBrowser.View = System.Windows.Forms.View.List;
             this.lvBrowser.ItemActivate += new System.EventHandler(this.lvBrowser_ItemActivate);
-            this.lvBrowser.SelectedIndexChanged += new EventHandler(this.lbBrowser_SelectedIndexChanged);
+            this.lvBrowser.SelectedIndexChanged += new EventHandler(this.lvBrowser_SelectedIndexChanged);
             this.ilIcons.Images.Add((Image)rm.GetObject("resource"));
             this.ilIcons.Images.Add((Image)rm.GetObject("resource1"));
             this.ilIcons.ImageSize = new Size(16, 16);
@@ -131,7 +131,7 @@ namespace deltaTimer
         }
 		#endregion
 
-        private void lbBrowser_SelectedIndexChanged(object sender,
+        private void lvBrowser_SelectedIndexChanged(object sender,
             System.EventArgs e)
         {
             // The event also fires when the selection becomes empty, as when the list is cleared.
