@@ -230,7 +230,7 @@ namespace deltaTimer
         {
             // Plays the path currently typed, so a sound can be tried before the dialog is closed
             // and saved.
-            PlaySound(tbFile.Text, IntPtr.Zero, (int)0x20001);
+            PlaySound(tbFile.Text, IntPtr.Zero, 0x20001);
         }
 
         /// <summary>

@@ -65,7 +65,7 @@ namespace deltaTimer
         /// </summary>
         protected void notifyUser()
         {
-            PlaySound(config.alarmFile, IntPtr.Zero, (int)0x20001);
+            PlaySound(config.alarmFile, IntPtr.Zero, 0x20001);
         }
 
         /// <summary>
@@ -179,8 +179,7 @@ namespace deltaTimer
 		/// </summary>
 		static void Main() 
 		{
-            DeltaTimer dt = new DeltaTimer();
-            Application.Run(dt);
+            Application.Run(new DeltaTimer());
 		}
 
         private void btnGo_Click(object sender, System.EventArgs e)
@@ -339,8 +338,7 @@ namespace deltaTimer
 
         private void mAbout_Click(object sender, System.EventArgs e)
         {
-            About dlgAbout = new About();
-            dlgAbout.ShowDialog();
+            new About().ShowDialog();
         }
 
         private void setOpMode(OperationMode opMode)
