@@ -116,7 +116,7 @@ public class Clock
     // Events
 
     /// <summary>
-    /// Is triggered when the curren time changes.
+    /// Is triggered when the current time changes.
     /// </summary>
     public event EventHandler Change;
 
